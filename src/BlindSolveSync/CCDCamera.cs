@@ -5,12 +5,12 @@ using System;
 namespace BlindSolveSync
 {
     /// <summary>
-    /// Wraps image capture; cam is never assigned here, but Main reads cam.NumX and cam.NumY from
-    /// it for the field of view.
+    /// Wraps image capture; cam is the MaxIm camera CCD Commander drives, and Main reads cam.NumX
+    /// and cam.NumY from it for the field of view.
     /// </summary>
     public class CCDCamera
     {
-        public ICCDCamera cam;
+        public ICCDCamera cam = new MaxIm.CCDCamera();
         Logger log = Logger.GetLogger();
         
         public void TakeImage()

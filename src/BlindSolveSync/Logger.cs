@@ -14,7 +14,7 @@ namespace BlindSolveSync
         /// The path is fixed when the class loads, so a later change of working directory still
         /// writes to the original folder.
         /// </summary>
-        private static readonly string FILE_PATH = string.Concat(Directory.GetCurrentDirectory(), "\\BlindSolveSyncLog.txt");
+        private static readonly string FILE_PATH = Path.Combine(Directory.GetCurrentDirectory(), "BlindSolveSyncLog.txt");
 
         public static Logger GetLogger()
         {
@@ -42,6 +42,27 @@ namespace BlindSolveSync
                 }
             }
             
+        }
+
+        /// <summary>
+        /// Appends the text as given, without timestamp or newline, with the same fallback as WriteLine.
+        /// </summary>
+        public void Write(String text)
+        {
+            try
+            {
+                File.AppendAllText(FILE_PATH, text);
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    File.AppendAllText("BlindSolveSyncLog.txt", text);
+                }
+                catch
+                {
+                }
+            }
         }
 
         public String GetTimestamp(DateTime value)

@@ -35,9 +35,9 @@ namespace BlindSolveSync
 
             if (testmode == true)
             {
-                // Creates the driver's COM class from its CLSID and casts it to the simulator
-                // interface. This throws if that class is not registered on the machine.
-                mntsim = (EQMOD_SIM.Telescope) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("10619DAC-3698-46C3-89F6-D40A9BAEEA3C")));
+                // Creates the simulator driver's COM class. This throws if that class is not
+                // registered on the machine.
+                mntsim = new EQMOD_SIM.Telescope();
                 // Connected has to be true before Description, DriverInfo and the other driver
                 // properties are read.
                 mntsim.Connected = true;
@@ -53,7 +53,7 @@ namespace BlindSolveSync
             if (false == testmode)
             {
                 // Same sequence as the simulator branch, but for the real mount's COM class.
-                mnt = (EQMOD.Telescope) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("92CE9F17-5CFD-42BA-9BB9-F2DE1BCA3512")));
+                mnt = new EQMOD.Telescope();
                 mnt.Connected = true;
                 _logger.WriteLine("Testmode: " + testmode);
                 _logger.WriteLine("Connected to telescope: " + mnt.Description);

@@ -48,7 +48,7 @@ namespace BlindSolveSync
             _logger.WriteLine("-----------------------------------------------------");
 
             var plate =
-                (Plate) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9B7024E3-BD35-11D2-8EE4-0080C70A9C3D")));
+                new Plate();
 
             try
             {
@@ -164,7 +164,7 @@ namespace BlindSolveSync
             _logger.WriteLine("--------------------------------------");
 
             var plate =
-                (Plate) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9B7024E3-BD35-11D2-8EE4-0080C70A9C3D")));
+                new Plate();
             try
             {
                 plate.AttachFITS(pathfilename);
@@ -304,7 +304,7 @@ namespace BlindSolveSync
             _logger.WriteLine("----------------------------------------");
 
             var plate =
-                (Plate) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9B7024E3-BD35-11D2-8EE4-0080C70A9C3D")));
+                new Plate();
             try
             {
                 plate.AttachFITS(pathfilename);
@@ -415,7 +415,7 @@ namespace BlindSolveSync
             _logger.WriteLine("---------------------------------");
 
             var plate =
-                (Plate) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9B7024E3-BD35-11D2-8EE4-0080C70A9C3D")));
+                new Plate();
             try
             {
                 plate.AttachFITS(pathfilename);
@@ -547,7 +547,7 @@ namespace BlindSolveSync
 
         {
             var plate =
-                (Plate) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9B7024E3-BD35-11D2-8EE4-0080C70A9C3D")));
+                new Plate();
             try
             {
                 plate.AttachFITS(pathfilename);
