@@ -89,18 +89,18 @@ namespace ASCOM.Astrometry.Transform
             var zeta = Rad((2306.2181 + 0.30188 * t + 0.017998 * t * t) * t / 3600);
             var z = Rad((2306.2181 + 1.09468 * t + 0.018203 * t * t) * t / 3600);
             var theta = Rad((2004.3109 - 0.42665 * t - 0.041833 * t * t) * t / 3600);
-            double a, d = Rad(dec);
-            if (direction > 0)
+            if (direction < 0)
             {
-                a = Rad(ra) + zeta;
-                var x = Math.Cos(theta) * Math.Cos(d) * Math.Cos(a) - Math.Sin(theta) * Math.Sin(d);
-                var result = Math.Atan2(Math.Cos(d) * Math.Sin(a), x) + z;
-                return new[] { Range(Deg(result), 360), Deg(Math.Asin(Math.Sin(theta) * Math.Cos(d) * Math.Cos(a) + Math.Cos(theta) * Math.Sin(d))) };
+                // The way back is the same rotation with zeta and z swapped and every angle negated.
+                var swap = zeta;
+                zeta = -z;
+                z = -swap;
+                theta = -theta;
             }
-            a = Rad(ra) - z;
-            var y = Math.Cos(theta) * Math.Cos(d) * Math.Cos(a) + Math.Sin(theta) * Math.Sin(d);
-            var back = Math.Atan2(Math.Cos(d) * Math.Sin(a), y) - zeta;
-            return new[] { Range(Deg(back), 360), Deg(Math.Asin(-Math.Sin(theta) * Math.Cos(d) * Math.Cos(a) + Math.Cos(theta) * Math.Sin(d))) };
+            double a = Rad(ra) + zeta, d = Rad(dec);
+            var x = Math.Cos(theta) * Math.Cos(d) * Math.Cos(a) - Math.Sin(theta) * Math.Sin(d);
+            var result = Math.Atan2(Math.Cos(d) * Math.Sin(a), x) + z;
+            return new[] { Range(Deg(result), 360), Deg(Math.Asin(Math.Sin(theta) * Math.Cos(d) * Math.Cos(a) + Math.Cos(theta) * Math.Sin(d))) };
         }
 
         private static double Rad(double degrees) { return degrees * Math.PI / 180; }
