@@ -678,8 +678,8 @@ namespace BlindSolveSync
 
         /// <summary>
         /// First solves at the target, then spirals outward in rings until a solve succeeds, the
-        /// ring number passes step, or an image turns out to be unsolvable. Xdegrees is added
-        /// directly to RA, which CheckRA keeps within 0–24, so it is in RA's unit. Ydegrees is
+        /// ring number passes step, or an image turns out to be unsolvable. Xdegrees is turned
+        /// into hours before it is added to RA, which CheckRA keeps within 0–24. Ydegrees is
         /// added to Dec.
         /// </summary>
         public Tuple<bool, double, double> SpiralSearch(double Xdegrees, double Ydegrees,
@@ -727,7 +727,7 @@ namespace BlindSolveSync
                     for (var i = 0; i < (2*radius) - 1; i++) // : 1 3 5 7 9 11 .. tot aan volgende marge
                     {
                         //Stepsize left
-                        ra = CheckRA(ra - Xdegrees);
+                        ra = CheckRA(ra - Xdegrees / 15);
                         // RA and Dec still move on every step after a solve. Only the solver calls
                         // are skipped, so the returned coordinates come from the probe that
                         // solved.
@@ -773,7 +773,7 @@ namespace BlindSolveSync
                     for (var i = 0; i < 2*radius; i++) // : 2 4 6 8 .. tot aan volgende marge
                     {
                         //stepsize right
-                        ra = CheckRA(ra + Xdegrees);
+                        ra = CheckRA(ra + Xdegrees / 15);
                         if (true == solvabletest & false == solved)
                         {
                             loops += 1;
@@ -822,7 +822,7 @@ namespace BlindSolveSync
                     for (var i = 1; i <= 2*radius; i++) // :1 3 5 7 9 11 .. tot aan volgende marge.
                     {
                         //Stepsize left
-                        ra = CheckRA(ra - Xdegrees);
+                        ra = CheckRA(ra - Xdegrees / 15);
                         if (true == solvabletest & false == solved)
                         {
                             loops += 1;
@@ -851,19 +851,19 @@ namespace BlindSolveSync
         }
 
 		/// <summary>
-		/// Values at or below zero are mirrored to their absolute value, e.g. -0.5 becomes 0.5.
+		/// Wraps RA around 0 h / 24 h, e.g. -0.5 becomes 23.5 and 24.5 becomes 0.5.
 		/// </summary>
 		public double CheckRA(double RA)
         {
             if (RA >= 24.0)
             {
-                //fill in the difference
-                return (24 - RA);
+                //go past 24 then:
+                return (RA - 24);
             }
             else if (RA <= 0.0)
             {
                 //go past zero then:
-                return Math.Abs(RA);
+                return (RA + 24);
             }
             return RA;
         }

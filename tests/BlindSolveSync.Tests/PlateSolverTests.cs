@@ -18,18 +18,40 @@ namespace BlindSolveSync.Tests
             Sky.AssertAtSample(new PlateSolver().LocalAstrometryNet(Sky.Sample(), 1));
         }
 
-        [Fact]
-        public void SpiralSearchSolvesAtALaterProbe()
+        /// <summary>A ring-1 spiral search from the given start, with the field size Main hands it.</summary>
+        static string Spiral(double ra, double dec)
         {
             // CCDCamera.cam's interface is embedded in the program, so the test reaches it by reflection.
             var cam = (MaxIm.CCDCamera)typeof(CCDCamera).GetField("cam").GetValue(new CCDCamera());
             var plate = new PlateSolver();
             double width = (double)cam.NumX * plate.pixelsize / 3600, height = (double)cam.NumY * plate.pixelsize / 3600;
             Tuple<bool, double, double> result = null;
-            var log = Sky.Log(() => result = plate.SpiralSearch(width, height, 1, Sky.Sample(), Sky.RA, Sky.Dec - 0.45));
+            var log = Sky.Log(() => result = plate.SpiralSearch(width, height, 1, Sky.Sample(), ra, dec));
             Sky.AssertAtSample(result);
+            return log;
+        }
+
+        [Fact]
+        public void SpiralSearchSolvesAtALaterProbe()
+        {
+            var log = Spiral(Sky.RA, Sky.Dec - 0.45);
             Assert.Matches(new Regex(@"Ct: .*\nSolving...\tFAILED"), log);
-            Assert.Matches(new Regex(@"X\+: .*\nSolving...\tSOLVED"), log);
+            Assert.Matches(new Regex(@"Y\+: .*\nSolving...\tSOLVED"), log);
+        }
+
+        [Fact]
+        public void SpiralSearchStepsRaInHours()
+        {
+            Assert.Matches(new Regex(@"2 X-: .*\nSolving...\tSOLVED"), Spiral(Sky.RA + 0.04, Sky.Dec));
+        }
+
+        [Theory]
+        [InlineData(24.5, 0.5)]
+        [InlineData(-0.5, 23.5)]
+        [InlineData(5.0, 5.0)]
+        public void CheckRaWrapsAroundTheDay(double ra, double expected)
+        {
+            Assert.Equal(expected, new PlateSolver().CheckRA(ra));
         }
 
         [Fact]
