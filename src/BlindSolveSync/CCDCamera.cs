@@ -22,6 +22,8 @@ namespace BlindSolveSync
                 // don't initialize when using CCD Command...probably initialized at startup...
                 log.WriteLine("Avoid deadlock with CCDCommander by trying to shutdown CCDCommander solving and capturing routines, following vars are set");
                 log.WriteLine("expCancel = true and solveCancel = true");
+                CCDCommander.Program.expCancel = true;
+                CCDCommander.Program.solveCancel = true;
                 int counter = 0;
                 // Resets expctr five times in a row.
                 while (counter<5)

@@ -2,6 +2,7 @@ using ASCOM.Astrometry;
 using PinPoint;
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -294,6 +295,12 @@ namespace BlindSolveSync
             }
             finally
             {
+                // plate is null once the code above is done with it; an exception before that may
+                // leave the file attached.
+                if (plate != null)
+                {
+                    plate.DetachFITS();
+                }
                 ansvr = null;
             }
         }
@@ -664,10 +671,10 @@ namespace BlindSolveSync
                 }
                 else
                 {
-                    pixelsize = double.Parse(appSettings["pixelsize"]);
-                    bin = double.Parse(appSettings["binning"]);
+                    pixelsize = double.Parse(appSettings["pixelsize"], CultureInfo.InvariantCulture);
+                    bin = double.Parse(appSettings["binning"], CultureInfo.InvariantCulture);
                     minimagestars = int.Parse(appSettings["minimagestars"]);
-                    arcsecpixelerror = double.Parse(appSettings["arcsecpixelerror"]);
+                    arcsecpixelerror = double.Parse(appSettings["arcsecpixelerror"], CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception e)

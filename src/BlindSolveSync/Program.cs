@@ -1,6 +1,7 @@
 using BlindSolveSync;
 using MaxIm;
 using System;
+using System.Globalization;
 using System.Linq;
 using ASCOM.Astrometry.Transform;
 using ASCOM.Utilities;
@@ -77,17 +78,17 @@ namespace BlindSolveSync
                 mnt = new Mount();
                 plate = new PlateSolver();
 
-                // If reading the mount fails, the exception is swallowed and start_ra and
-                // start_dec stay 0, so the run aims at RA 0h, Dec 0.
+                // If reading the mount fails, the exception is logged and rethrown, so the run
+                // ends instead of aiming at RA 0h, Dec 0.
                 GetStartCoordinatesFromMount(ref mnt, ref start_ra, ref start_dec);
 
                 // RA in hours becomes a TimeSpan, so its Minutes and Seconds give sexagesimal
                 // parts; for example, 5.5 h gives 5h30m0s.
                 var mountts = TimeSpan.FromHours(start_ra);
-                // Declination is pushed through TimeSpan.FromHours only to split degrees into
-                // minutes and seconds; a negative Dec gives negative Minutes and Seconds.
-                var mountcoord2 = TimeSpan.FromHours(start_dec);
-                log.WriteLine("Mount RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + Math.Floor(start_dec) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
+                // Declination's size is pushed through TimeSpan.FromHours only to split degrees
+                // into minutes and seconds; its sign is written in front.
+                var mountcoord2 = TimeSpan.FromHours(Math.Abs(start_dec));
+                log.WriteLine("Mount RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + (start_dec < 0 ? "-" : "") + Math.Floor(Math.Abs(start_dec)) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
                 if (transformJ2000)
                 {
                     // Transformation for Hipparcos catalog NOW J2000
@@ -98,10 +99,9 @@ namespace BlindSolveSync
                     apparentcoord.SetApparent(start_ra, start_dec);
                     start_ra = apparentcoord.RAJ2000;
                     start_dec = apparentcoord.DecJ2000;
-                    // The minutes and seconds printed here still come from the TimeSpans built
-                    // before the transform; only the whole hours and degrees reflect the J2000
-                    // values.
-                    log.WriteLine("J2000 RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + Math.Floor(start_dec) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
+                    mountts = TimeSpan.FromHours(start_ra);
+                    mountcoord2 = TimeSpan.FromHours(Math.Abs(start_dec));
+                    log.WriteLine("J2000 RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + (start_dec < 0 ? "-" : "") + Math.Floor(Math.Abs(start_dec)) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
                 }
                 // Loop numbers start at 1 because every "from" threshold and the spiral step count
                 // are compared with this 1-based value.
@@ -230,12 +230,14 @@ namespace BlindSolveSync
                                                                 log.WriteLine("ERROR: No new location found");
                                                             }
 
-                                                            // On the final iteration, one more local all-sky
-                                                            // solve is tried from wherever the mount now points.
+                                                            // On the final iteration, a new image is taken and one
+                                                            // more local all-sky solve is tried from wherever the
+                                                            // mount now points.
                                                             if (loopnr == tries)
                                                             {
                                                                 // do a final check with allsky blindsolve, just for the run...
                                                                 log.WriteLine("This is last possible iteration, so we try to find position with Local Allsky Blindsolve");
+                                                                cam.TakeImage();
                                                                 Tuple<bool, double, double> finalallskyresult = plate.LocalAstrometryNet(image, loopnr);
                                                                 if (finalallskyresult.Item1.Equals(true))
                                                                 {
@@ -277,6 +279,7 @@ namespace BlindSolveSync
                     {
                         Thread.Sleep(2000);
                         log.WriteLine("Ending sleep - exiting program");
+                        break;
                     }
                     // slew back to starting position, to make next series of pictures
                     if (loopnr == tries)
@@ -306,8 +309,8 @@ namespace BlindSolveSync
             {
                 Logger logger = Logger.GetLogger();
 
-                // raw distance
-                double rawdistance = Math.Sqrt(Math.Pow(Math.Abs(target_ra - actual_ra), 2) + Math.Pow(Math.Abs(target_dec - actual_dec), 2));
+                // raw distance in degrees; RA is in hours, so its difference is multiplied by 15
+                double rawdistance = Math.Sqrt(Math.Pow(Math.Abs(target_ra - actual_ra) * 15, 2) + Math.Pow(Math.Abs(target_dec - actual_dec), 2));
                 double distance = rawdistance * 3600;
 
                 logger.WriteLine("Error: " + Math.Round(distance, 1) + " arcsec");
@@ -352,6 +355,7 @@ namespace BlindSolveSync
                 Console.WriteLine("ERROR: Error in GetStartCoordinatesFromMount routine.");
                 Console.WriteLine("Message: " + ex.Message);
                 Console.WriteLine("Stacktrace: " + ex.StackTrace);
+                throw;
             }
         }
 
@@ -376,7 +380,7 @@ namespace BlindSolveSync
                 {
                     Console.WriteLine("Setting parameters from AppSettings...");
                     tries = int.Parse(appSettings["tries"]);
-                    tolerance = double.Parse(appSettings["tolerance"]);
+                    tolerance = double.Parse(appSettings["tolerance"], CultureInfo.InvariantCulture);
                     spiralsearch = bool.Parse(appSettings["spiralsearch"]);
                     spiralsearchfrom = int.Parse(appSettings["spiralsearchfrom"]);
                     localallskyastrometrynetsolve = bool.Parse(appSettings["localallskyastrometrynetsolve"]);
@@ -467,25 +471,24 @@ namespace BlindSolveSync
                 // Divides by the distance to the reference point; if the target sits exactly on
                 // it, this gives NaN (0/0).
                 double az_multiplier = az_diff_ref / currentdistance;
-                double target_az2 = az_multiplier * az_diff_ref * rand.NextDouble();
+                double target_az2 = az_laagste + az_multiplier * az_diff_ref * rand.NextDouble();
 
                 Console.WriteLine("INFO: " + "az_hoogste: " + az_hoogste + " - az_laagste: " + az_laagste + " - ");
 
                 // calculate alt paramters
-                Random r = new Random();
+                Random r = rand;
                 double alt_hoogste = Math.Max(alt_ref, target_alt);
                 double alt_laagste = Math.Min(alt_ref, target_alt);
-                // The altitude range is computed from the azimuth spread, not the altitude spread.
-                double alt_diff_ref = (az_hoogste - az_laagste);
-                double target_alt2 = (az_hoogste - (alt_diff_ref) * r.NextDouble() * 2);
+                double alt_diff_ref = (alt_hoogste - alt_laagste);
+                double target_alt2 = (alt_hoogste - (alt_diff_ref) * r.NextDouble() * 2);
 
                 Console.WriteLine("INFO " + "alt_hoogste: " + alt_hoogste + " - alt_laagste: " + alt_laagste + " - ");
 
                 // add some randomness around target
                 int maxvalue = 10;
-                // Random instances created in quick succession can share a time-based seed and
-                // produce the same sequence.
-                Random r2 = new Random();
+                // One Random serves all three draws, since instances created in quick succession
+                // can share a time-based seed and produce the same sequence.
+                Random r2 = rand;
                 // Adds uniform jitter of -5 to +5 degrees; maxvalue / 2 is integer division, which
                 // gives 5.
                 target_az2 = target_az2 - maxvalue / 2 + maxvalue * r2.NextDouble();

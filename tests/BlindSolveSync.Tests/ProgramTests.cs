@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -25,10 +26,20 @@ namespace BlindSolveSync.Tests
             var last = log.Substring(log.IndexOf("ITERATION: 5"));
             Assert.Equal(6, Regex.Matches(last, "Less than 5").Count);
             Assert.Contains("Slewing to other location", last);
+            // The final solve needs an image from where the mount now points.
+            Assert.Contains("Taking picture...", last.Substring(last.IndexOf("Start new iteration on new position")));
             var azalt = Regex.Match(last, @"New coordinates \(Az/Alt\): (.*),(.*)");
             Assert.InRange(double.Parse(azalt.Groups[1].Value, CultureInfo.InvariantCulture), 10, 260);
             Assert.InRange(double.Parse(azalt.Groups[2].Value, CultureInfo.InvariantCulture), 15, 65);
             Assert.Contains("This was last possible iteration, so reslew to original target position", last);
+        }
+
+        [Fact]
+        public void CloseEnoughTurnsRaHoursIntoDegrees()
+        {
+            var closeEnough = typeof(CCDCamera).Assembly.GetType("BlindSolveSync.Program").GetMethod("CloseEnough", BindingFlags.NonPublic | BindingFlags.Static);
+            // 0.001 h of RA is 54 arcsec.
+            Assert.False((bool)closeEnough.Invoke(null, new object[] { 5.0, 0.0, 5.001, 0.0, 10.0 }));
         }
 
         [Fact]
