@@ -37,7 +37,7 @@ namespace BlindSolveSync.Tests
         [Fact]
         public void CloseEnoughTurnsRaHoursIntoDegrees()
         {
-            var closeEnough = typeof(CCDCamera).Assembly.GetType("BlindSolveSync.Program").GetMethod("CloseEnough", BindingFlags.NonPublic | BindingFlags.Static);
+            var closeEnough = typeof(Program).GetMethod("CloseEnough", BindingFlags.NonPublic | BindingFlags.Static);
             // 0.001 h of RA is 54 arcsec.
             Assert.False((bool)closeEnough.Invoke(null, new object[] { 5.0, 0.0, 5.001, 0.0, 10.0 }));
         }
