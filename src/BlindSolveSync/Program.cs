@@ -160,11 +160,11 @@ namespace BlindSolveSync
                                     // but we don't have to recalc start_ra & start_dec in this routine
 
                                     // get FOV 
-                                    double width = (double)cam.cam.NumX * (double)plate.pixelsize / 3600;
+                                    double width = cam.cam.NumX * plate.pixelsize / 3600;
                                     // Field of view in degrees: pixel count times pixelsize
                                     // (arcsec per pixel) divided by 3600; for example, 1000 px at
                                     // 2 arcsec/px gives 0.556 degrees.
-                                    double height = (double)cam.cam.NumY * (double)plate.pixelsize / 3600;
+                                    double height = cam.cam.NumY * plate.pixelsize / 3600;
 
                                     // start spiral search
                                     int spiral_q = loopnr - spiralsearchfrom + 1;
@@ -406,8 +406,6 @@ namespace BlindSolveSync
         /// </summary>
         private static Tuple<bool, double, double, double, double> FindNoCloudsRoutine(int loopnr, double target_ra, double target_dec)
         {
-            Boolean iteratorcheck = true;
-
             try
             {
                 // determine postion of target position
@@ -461,6 +459,8 @@ namespace BlindSolveSync
                 double alt_ref = refpoints[loopnr % refpoints.GetLength(0), 1];
                 Console.WriteLine("INFO az_ref: " + az_ref + " - alt_ref: " + alt_ref);
 
+                // One Random serves every draw below, since instances created in quick succession
+                // can share a time-based seed and produce the same sequence.
                 Random rand = new Random();
 
                 // calculate az parameters
@@ -476,23 +476,19 @@ namespace BlindSolveSync
                 Console.WriteLine("INFO: " + "az_hoogste: " + az_hoogste + " - az_laagste: " + az_laagste + " - ");
 
                 // calculate alt paramters
-                Random r = rand;
                 double alt_hoogste = Math.Max(alt_ref, target_alt);
                 double alt_laagste = Math.Min(alt_ref, target_alt);
                 double alt_diff_ref = (alt_hoogste - alt_laagste);
-                double target_alt2 = (alt_hoogste - (alt_diff_ref) * r.NextDouble() * 2);
+                double target_alt2 = (alt_hoogste - (alt_diff_ref) * rand.NextDouble() * 2);
 
                 Console.WriteLine("INFO " + "alt_hoogste: " + alt_hoogste + " - alt_laagste: " + alt_laagste + " - ");
 
                 // add some randomness around target
                 int maxvalue = 10;
-                // One Random serves all three draws, since instances created in quick succession
-                // can share a time-based seed and produce the same sequence.
-                Random r2 = rand;
                 // Adds uniform jitter of -5 to +5 degrees; maxvalue / 2 is integer division, which
                 // gives 5.
-                target_az2 = target_az2 - maxvalue / 2 + maxvalue * r2.NextDouble();
-                target_alt2 = target_alt2 - maxvalue / 2 + maxvalue * r2.NextDouble();
+                target_az2 = target_az2 - maxvalue / 2 + maxvalue * rand.NextDouble();
+                target_alt2 = target_alt2 - maxvalue / 2 + maxvalue * rand.NextDouble();
 
                 // check limits, do not want to be too low or high in sky or looking over 360/0 degrees line
                 target_az2 = CheckAzLimits(CheckAz(target_az2));
@@ -510,7 +506,7 @@ namespace BlindSolveSync
                 double new_target_ra = apparentcoord.RAJ2000;
                 double new_target_dec = apparentcoord.DecJ2000;
 
-                return new Tuple<bool, double, double, double, double>(iteratorcheck, target_az2, target_alt2, new_target_ra, new_target_dec);
+                return new Tuple<bool, double, double, double, double>(true, target_az2, target_alt2, new_target_ra, new_target_dec);
             }
             catch (Exception ex)
             {
