@@ -1,5 +1,4 @@
 using MaxIm;
-using ASCOM.Astrometry.AstroArith;
 using System;
 
 namespace BlindSolveSync

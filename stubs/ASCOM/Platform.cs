@@ -4,10 +4,6 @@
 // other angles in degrees, azimuth from north through east, longitude east-positive.
 using System;
 
-namespace ASCOM.Astrometry.AstroArith
-{
-}
-
 namespace ASCOM.Utilities
 {
     public class Util
