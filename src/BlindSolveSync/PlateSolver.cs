@@ -186,58 +186,58 @@ namespace BlindSolveSync
                 //-------------------------------
 
 
-                //Get reginion radius for solver:
+                //Get region radius for solver:
                 ansvr = new AnsvrCygwin();
 
                 var timeout = 10;
-                var reginionradius = 15;
+                var regionradius = 15;
 
                 // A larger loopnr widens the search radius and lengthens the timeout. Any unlisted
                 // loopnr gives radius 10 with a 480 s timeout.
                 switch (loopnr)
                 {
                     case 1:
-                        reginionradius = 5;
+                        regionradius = 5;
                         timeout = 30;
                         break;
 
                     case 2:
-                        reginionradius = 5;
+                        regionradius = 5;
                         timeout = 60;
                         break;
 
                     case 3:
-                        reginionradius = 10;
+                        regionradius = 10;
                         timeout = 90;
                         break;
 
                     case 4:
-                        reginionradius = 10;
+                        regionradius = 10;
                         timeout = 120;
                         break;
 
                     case 5:
-                        reginionradius = 15;
+                        regionradius = 15;
                         timeout = 120;
                         break;
 
                     case 6:
-                        reginionradius = 20;
+                        regionradius = 20;
                         timeout = 180;
                         break;
 
                     case 7:
-                        reginionradius = 30;
+                        regionradius = 30;
                         timeout = 240;
                         break;
 
                     default:
-                        reginionradius = 10;
+                        regionradius = 10;
                         timeout = 480;
                         break;
                 }
 
-                _logger.WriteLine("Trying ANSVR with Radius=" + reginionradius + " and Timeout=" + timeout + "s");
+                _logger.WriteLine("Trying ANSVR with Radius=" + regionradius + " and Timeout=" + timeout + "s");
 
 
                 // The scale window is ±half of arcsecpixelerror around bin * pixelsize. For
@@ -249,7 +249,7 @@ namespace BlindSolveSync
                 {
                     // The plate reference is dropped before the long ANSVR solve starts.
                     plate = null;
-                    ansvr.Solve(pathfilename, targetra, targetdec, scalelow, scalehigh, reginionradius, timeout);
+                    ansvr.Solve(pathfilename, targetra, targetdec, scalelow, scalehigh, regionradius, timeout);
 
                     if (ansvr.solved)
                     {
