@@ -82,13 +82,7 @@ namespace BlindSolveSync
                 // ends instead of aiming at RA 0h, Dec 0.
                 GetStartCoordinatesFromMount(ref mnt, ref start_ra, ref start_dec);
 
-                // RA in hours becomes a TimeSpan, so its Minutes and Seconds give sexagesimal
-                // parts; for example, 5.5 h gives 5h30m0s.
-                var mountts = TimeSpan.FromHours(start_ra);
-                // Declination's size is pushed through TimeSpan.FromHours only to split degrees
-                // into minutes and seconds; its sign is written in front.
-                var mountcoord2 = TimeSpan.FromHours(Math.Abs(start_dec));
-                log.WriteLine("Mount RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + (start_dec < 0 ? "-" : "") + Math.Floor(Math.Abs(start_dec)) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
+                log.WriteLine("Mount " + Sexagesimal(start_ra, start_dec));
                 if (transformJ2000)
                 {
                     // Transformation for Hipparcos catalog NOW J2000
@@ -99,9 +93,7 @@ namespace BlindSolveSync
                     apparentcoord.SetApparent(start_ra, start_dec);
                     start_ra = apparentcoord.RAJ2000;
                     start_dec = apparentcoord.DecJ2000;
-                    mountts = TimeSpan.FromHours(start_ra);
-                    mountcoord2 = TimeSpan.FromHours(Math.Abs(start_dec));
-                    log.WriteLine("J2000 RA:" + Math.Floor(start_ra) + "h" + mountts.Minutes + "m" + mountts.Seconds + "s - DEC:" + (start_dec < 0 ? "-" : "") + Math.Floor(Math.Abs(start_dec)) + "d" + mountcoord2.Minutes + "m" + mountcoord2.Seconds + "s");
+                    log.WriteLine("J2000 " + Sexagesimal(start_ra, start_dec));
                 }
                 // Loop numbers start at 1 because every "from" threshold and the spiral step count
                 // are compared with this 1-based value.
@@ -333,6 +325,20 @@ namespace BlindSolveSync
                 // Any failure counts as not close enough, so the loop keeps trying.
                 return false;
             }
+        }
+
+        /// <summary>
+        /// RA (hours) and Dec (degrees) as "RA:5h30m0s - DEC:-5d24m0s".
+        /// </summary>
+        private static string Sexagesimal(double ra, double dec)
+        {
+            // RA in hours becomes a TimeSpan, so its Minutes and Seconds give sexagesimal
+            // parts; for example, 5.5 h gives 5h30m0s.
+            var rats = TimeSpan.FromHours(ra);
+            // Declination's size is pushed through TimeSpan.FromHours only to split degrees
+            // into minutes and seconds; its sign is written in front.
+            var dects = TimeSpan.FromHours(Math.Abs(dec));
+            return "RA:" + Math.Floor(ra) + "h" + rats.Minutes + "m" + rats.Seconds + "s - DEC:" + (dec < 0 ? "-" : "") + Math.Floor(Math.Abs(dec)) + "d" + dects.Minutes + "m" + dects.Seconds + "s";
         }
 
         /// <summary>
